@@ -4,7 +4,6 @@ using PRINELOR.Exchange;
 using PRINELOR.Exchange.Autodiscover;
 using C2Common.AD;
 using Microsoft.Exchange.WebServices.Data;
-using C2Common.Assert;
 
 namespace PRINELOR
 {

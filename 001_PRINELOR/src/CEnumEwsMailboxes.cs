@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using C2Common.Assert;
-using C2Common.Diagnostics;
 using PRINELOR.Exchange;
 using PRINELOR.PowerShell;
 using System.Management.Automation.Runspaces;

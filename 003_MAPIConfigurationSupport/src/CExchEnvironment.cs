@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRINELOR.Exchange;
+using PRINELOR.Exchange.LogFile;
 
 namespace MAPIConfigurationSupport
 {

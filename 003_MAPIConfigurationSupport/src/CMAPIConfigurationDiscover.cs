@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using PRINELOR.Exchange;
-using PRINELOR.Common.Logger;
+using PRINELOR.Exchange.LogFile;
 using Microsoft.Exchange.WebServices.Data;
 using System.Security.Cryptography;
 using System.DirectoryServices;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PRINELOR.Exchange.Autodiscover;
 using Microsoft.Exchange.WebServices.Data;
-using C2Common.Assert;
 
 namespace PRINELOR.Exchange
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using C2Common.Assert;
 using C2Common.LogFile;
 using Microsoft.Exchange.WebServices.Data;
 using PRINELOR.Exchange.Autodiscover;

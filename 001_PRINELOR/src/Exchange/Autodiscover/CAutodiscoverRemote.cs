@@ -1,4 +1,3 @@
-using C2Common.Assert;
 using Microsoft.Exchange.WebServices.Autodiscover;
 using Microsoft.Exchange.WebServices.Data;
 using System;

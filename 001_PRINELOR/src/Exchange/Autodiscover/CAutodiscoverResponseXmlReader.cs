@@ -1,4 +1,3 @@
-using C2Common.Assert;
 
 namespace PRINELOR.Exchange.Autodiscover
 {
