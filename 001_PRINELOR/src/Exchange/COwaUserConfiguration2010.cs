@@ -14,8 +14,8 @@ namespace PRINELOR.Exchange
         }
 
         /// <summary>
-        /// Decodes the property value captured at construction. It does not re-read the item, so
-        /// after SetConfigXml it still returns the earlier value.
+        /// Decodes the property value captured at construction. It does not re-read the item;
+        /// SetConfigXml sets that same property, so it returns the value last set.
         /// </summary>
         public string GetConfigXml()
         {
