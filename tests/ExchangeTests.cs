@@ -13,8 +13,8 @@ namespace Backend.Tests
 {
     public class ExchangeTests
     {
-        private const string Server = "127.0.0.1:10080";
-        private const string Ews = "http://127.0.0.1:10080/EWS/Exchange.asmx";
+        internal static readonly string Server = "127.0.0.1:" + (Environment.GetEnvironmentVariable("STUBS_EXCHANGE_PORT") ?? "10080");
+        private static readonly string Ews = "http://" + Server + "/EWS/Exchange.asmx";
         private const string HostedEws = "https://mail.contoso.test/EWS/Exchange.asmx";
 
         private class Log : IC2LogFile

@@ -28,7 +28,7 @@ namespace Backend.Tests
         public void GetMapiConfigData_AutodiscoverBranch()
         {
             Result r = Get("CN=Alice Admin,CN=Users,DC=contoso,DC=test");
-            Assert.Equal("http://127.0.0.1:10080/autodiscover/autodiscover.svc", r.Url);
+            Assert.Equal("http://" + ExchangeTests.Server + "/autodiscover/autodiscover.svc", r.Url);
             Assert.Equal(4, r.All.Length);
             SExchServerData published = r.Access.Single();
             Assert.Equal("EX2013.contoso.test", published.FQDN);

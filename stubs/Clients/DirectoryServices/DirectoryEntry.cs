@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace System.DirectoryServices
 {
-    public enum SearchScope { Base, OneLevel, Subtree }
+    public enum SearchScope { Base, Subtree }
 
     public class PropertyValueCollection : IEnumerable
     {

@@ -67,7 +67,7 @@ namespace System.DirectoryServices
                     constraints.BatchSize = iPageSize;
                 }
                 string[] attributes = properties != null && properties.Length > 0 ? properties : new[] { "*", "+" };
-                int iScope = scope == SearchScope.Base ? LdapConnection.SCOPE_BASE : scope == SearchScope.OneLevel ? LdapConnection.SCOPE_ONE : LdapConnection.SCOPE_SUB;
+                int iScope = scope == SearchScope.Base ? LdapConnection.SCOPE_BASE : LdapConnection.SCOPE_SUB;
                 LdapSearchResults results = connection.Search(strBase, iScope, strFilter, attributes, false, constraints);
 
                 var entries = new List<KeyValuePair<string, Dictionary<string, object[]>>>();

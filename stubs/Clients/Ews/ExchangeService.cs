@@ -6,9 +6,9 @@ using Stubs;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
-    public enum ExchangeVersion { Exchange2007_SP1, Exchange2010, Exchange2010_SP1, Exchange2010_SP2, Exchange2013 }
+    public enum ExchangeVersion { Exchange2007_SP1, Exchange2010, Exchange2010_SP1, Exchange2013 }
 
-    public enum ConnectingIdType { PrincipalName, SID, SmtpAddress }
+    public enum ConnectingIdType { SmtpAddress }
 
     public abstract class ExchangeCredentials
     {
@@ -30,11 +30,9 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public ImpersonatedUserId(ConnectingIdType idType, string strId)
         {
-            IdType = idType;
             Id = strId;
         }
 
-        public ConnectingIdType IdType { get; set; }
         public string Id { get; set; }
     }
 
@@ -56,10 +54,8 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public ExchangeService(ExchangeVersion requestedServerVersion)
         {
-            RequestedServerVersion = requestedServerVersion;
         }
 
-        public ExchangeVersion RequestedServerVersion { get; private set; }
         public bool TraceEnabled { get; set; }
         public ITraceListener TraceListener { get; set; }
         public string UserAgent { get; set; }

@@ -14,7 +14,7 @@ namespace Microsoft.Exchange.WebServices.Data
     public enum BasePropertySet { IdOnly }
     public enum ItemTraversal { Shallow, Associated }
     public enum FolderTraversal { Shallow }
-    public enum ConflictResolutionMode { NeverOverwrite, AutoResolve, AlwaysOverwrite }
+    public enum ConflictResolutionMode { AutoResolve }
 
     public class FolderId
     {

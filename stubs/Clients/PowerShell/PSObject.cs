@@ -12,11 +12,9 @@ namespace System.Management.Automation
         public PSCredential(string strUserName, SecureString password)
         {
             UserName = strUserName;
-            Password = password;
         }
 
         public string UserName { get; private set; }
-        public SecureString Password { get; private set; }
     }
 
     public class PSMemberInfoCollection<T> : IEnumerable<T>

@@ -8,7 +8,7 @@ using Stubs;
 
 namespace System.Management.Automation.Runspaces
 {
-    public enum AuthenticationMechanism { Default, Basic, Negotiate, Kerberos }
+    public enum AuthenticationMechanism { Default, Basic }
 
     public class CommandParameter
     {
@@ -59,12 +59,10 @@ namespace System.Management.Automation.Runspaces
         public WSManConnectionInfo(Uri uri, string strShellUri, PSCredential credential)
         {
             ConnectionUri = uri;
-            ShellUri = strShellUri;
             Credential = credential;
         }
 
         public Uri ConnectionUri { get; private set; }
-        public string ShellUri { get; private set; }
         public PSCredential Credential { get; private set; }
         public AuthenticationMechanism AuthenticationMechanism { get; set; }
         public int MaximumConnectionRedirectionCount { get; set; }
