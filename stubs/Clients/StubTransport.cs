@@ -30,7 +30,7 @@ namespace Stubs
         }
 
         /// <summary>Posts the body; returns the answer, or throws the factory's exception with the server's message.</summary>
-        public static string Post(Uri url, string strUser, string strBody, Func<string, Exception> errorFactory)
+        public static string Post(Uri url, string strBody, Func<string, Exception> errorFactory)
         {
             string strOriginalHost;
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Route(url, out strOriginalHost));
@@ -39,10 +39,6 @@ namespace Stubs
             if (strOriginalHost != null)
             {
                 request.Headers[OriginalHostHeader] = strOriginalHost;
-            }
-            if (!string.IsNullOrEmpty(strUser))
-            {
-                request.Headers["X-Stubs-User"] = strUser;
             }
             byte[] body = Encoding.UTF8.GetBytes(strBody);
             using (Stream stream = request.GetRequestStream())

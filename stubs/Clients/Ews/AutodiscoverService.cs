@@ -75,9 +75,7 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
                 strUserSmtpAddress.Substring(strUserSmtpAddress.IndexOf('@') + 1)));
             XElement request = new XElement("GetUserSettings", new XAttribute("Mailbox", strUserSmtpAddress),
                 userSettingNames.Select(n => new XElement("Setting", n)));
-            WebCredentials credentials = Credentials as WebCredentials;
-            XElement answer = XElement.Parse(StubTransport.Post(url, credentials == null ? null : credentials.UserName,
-                request.ToString(), m => new AutodiscoverRemoteException(m)));
+            XElement answer = XElement.Parse(StubTransport.Post(url, request.ToString(), m => new AutodiscoverRemoteException(m)));
 
             GetUserSettingsResponse response = new GetUserSettingsResponse();
             foreach (XElement setting in answer.Elements("Setting"))

@@ -19,11 +19,9 @@ namespace Microsoft.Exchange.WebServices.Data
         public WebCredentials(string strUserName, string strPassword)
         {
             UserName = strUserName;
-            Password = strPassword;
         }
 
         internal string UserName { get; private set; }
-        internal string Password { get; private set; }
     }
 
     public class ImpersonatedUserId
@@ -86,7 +84,7 @@ namespace Microsoft.Exchange.WebServices.Data
             }
             request.SetAttributeValue("Mailbox", Mailbox);
             Trace("EwsRequest", request.ToString());
-            string strAnswer = StubTransport.Post(Url, Mailbox, request.ToString(), m => new ServiceResponseException(m));
+            string strAnswer = StubTransport.Post(Url, request.ToString(), m => new ServiceResponseException(m));
             Trace("EwsResponse", strAnswer);
             return XElement.Parse(strAnswer);
         }

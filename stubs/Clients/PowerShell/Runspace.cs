@@ -59,11 +59,9 @@ namespace System.Management.Automation.Runspaces
         public WSManConnectionInfo(Uri uri, string strShellUri, PSCredential credential)
         {
             ConnectionUri = uri;
-            Credential = credential;
         }
 
         public Uri ConnectionUri { get; private set; }
-        public PSCredential Credential { get; private set; }
         public AuthenticationMechanism AuthenticationMechanism { get; set; }
         public int MaximumConnectionRedirectionCount { get; set; }
     }
@@ -118,8 +116,7 @@ namespace System.Management.Automation.Runspaces
             XElement request = new XElement("Pipeline", Commands.Select(c => new XElement("Command",
                 new XAttribute("Name", c.CommandText), new XAttribute("IsScript", c.IsScript),
                 c.Parameters.Select(p => new XElement("Parameter", new XAttribute("Name", p.Name), p.Value)))));
-            string strUser = m_connectionInfo.Credential == null ? null : m_connectionInfo.Credential.UserName;
-            XElement answer = XElement.Parse(StubTransport.Post(m_connectionInfo.ConnectionUri, strUser, request.ToString(),
+            XElement answer = XElement.Parse(StubTransport.Post(m_connectionInfo.ConnectionUri, request.ToString(),
                 m => new RemoteException(m)));
 
             Collection<PSObject> results = new Collection<PSObject>();
