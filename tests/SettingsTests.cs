@@ -40,7 +40,7 @@ namespace Backend.Tests
             Assert.ThrowsAny<Exception>(() => mailbox.SetPropertyValue("Name", "plain string"));
         }
 
-        private static byte[] Serialize(object value)
+        internal static byte[] Serialize(object value)
         {
             using (var stream = new MemoryStream())
             {
@@ -49,7 +49,7 @@ namespace Backend.Tests
             }
         }
 
-        private static T Deserialize<T>(byte[] data)
+        internal static T Deserialize<T>(byte[] data)
         {
             using (var stream = new MemoryStream(data)) return (T)new BinaryFormatter().Deserialize(stream);
         }

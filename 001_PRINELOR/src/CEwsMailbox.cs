@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using C2Common.Patterns;
 using PRINELOR.PowerShell;
 
@@ -331,10 +332,17 @@ namespace PRINELOR
         #endregion
 
         /// <summary>
-        /// Excluded from serialization, so the helper is not stored with the mailbox data.
+        /// Excluded from serialization, so the helper is not stored with the mailbox data. It is
+        /// made anew when a mailbox is deserialized.
         /// </summary>
         [NonSerialized]
         private CDynamicPropertiesImpl m_dynamicProps = new CDynamicPropertiesImpl();
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            m_dynamicProps = new CDynamicPropertiesImpl();
+        }
 
     }
 }

@@ -102,7 +102,15 @@ namespace ExchangeServer
                 case "/autodiscover/autodiscover.xml":
                     return OutlookAutodiscover(Mailbox(request.Descendants().First(e => e.Name.LocalName == "EMailAddress").Value));
                 case "/autodiscover/autodiscover.svc":
-                    XElement mailbox = Mailbox((string)request.Attribute("Mailbox"));
+                    XElement mailbox;
+                    try
+                    {
+                        mailbox = Mailbox((string)request.Attribute("Mailbox"));
+                    }
+                    catch (ExchangeError ex)
+                    {
+                        return new XElement("UserSettings", new XAttribute("ErrorCode", "InvalidUser"), new XAttribute("ErrorMessage", ex.Message));
+                    }
                     List<string> names = request.Elements("Setting").Select(s => s.Value).ToList();
                     return new XElement("UserSettings", mailbox.Elements("Setting").Where(s => names.Contains((string)s.Attribute("Name"))));
                 case "/ews/exchange.asmx":

@@ -56,22 +56,22 @@ namespace PRINELOR.Exchange
             try
             {
                 // get a reference to the root of the ldap tree 
-                DirectoryEntry rootDSE = new DirectoryEntry(string.Format("LDAP://{0}/rootDSE", m_strDomainName));
+                using DirectoryEntry rootDSE = new DirectoryEntry(string.Format("LDAP://{0}/rootDSE", m_strDomainName));
 
                 // get a reference to the configuration section 
-                DirectoryEntry configRoot = new DirectoryEntry(string.Format("LDAP://{0}/{1}", m_strDomainName, rootDSE.Properties["configurationNamingContext"].Value.ToString()));
+                using DirectoryEntry configRoot = new DirectoryEntry(string.Format("LDAP://{0}/{1}", m_strDomainName, rootDSE.Properties["configurationNamingContext"].Value.ToString()));
 
                 // set our search scope to just look from the root down 
-                DirectorySearcher searcher = new DirectorySearcher(configRoot, "(&(objectClass=msExchExchangeServer))");
+                using DirectorySearcher searcher = new DirectorySearcher(configRoot, "(&(objectClass=msExchExchangeServer))");
 
                 // get all results returned 
-                SearchResultCollection results = searcher.FindAll();
+                using SearchResultCollection results = searcher.FindAll();
 
                 // loop through the results 
                 foreach (SearchResult result in results)
                 {
                     // get a reference to the server entry 
-                    DirectoryEntry de = result.GetDirectoryEntry();
+                    using DirectoryEntry de = result.GetDirectoryEntry();
                     // The match is case-insensitive and invariant, so "MAIL01" and "mail01" both
                     // match.
                     string strServerName = de.Properties["name"].Value.ToString();

@@ -1,5 +1,6 @@
 using System;
 using System.Management.Automation;
+using System.Runtime.Serialization;
 
 namespace PRINELOR.PowerShell
 {
@@ -12,11 +13,17 @@ namespace PRINELOR.PowerShell
     public class CManagementRole : C2Common.Patterns.IDynamicProperties
     {
         /// <summary>
-        /// Not serialized with the role, unlike the DynamicProperty members. Only the three
-        /// interface members below use it.
+        /// Not serialized with the role, unlike the DynamicProperty members, and made anew when a
+        /// role is deserialized. Only the three interface members below use it.
         /// </summary>
         [NonSerialized]
         private C2Common.Patterns.CDynamicPropertiesImpl m_dynamicProps = new C2Common.Patterns.CDynamicPropertiesImpl();
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            this.m_dynamicProps = new C2Common.Patterns.CDynamicPropertiesImpl();
+        }
 
         /// <summary>
         /// Members marked DynamicProperty are the targets CManagementRolesEnum.Proceed fills by

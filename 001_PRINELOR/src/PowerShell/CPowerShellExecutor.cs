@@ -22,12 +22,9 @@ namespace PRINELOR.PowerShell
         {
             if (pipelineErrorReader != null)
             {
-                for (Collection<ErrorRecord> result = pipelineErrorReader.Read() as Collection<ErrorRecord>; result != null; result = pipelineErrorReader.Read() as Collection<ErrorRecord>)
+                foreach (ErrorRecord err in pipelineErrorReader.ReadToEnd().OfType<ErrorRecord>())
                 {
-                    foreach (ErrorRecord err in result)
-                    {
-                        m_listExceptions.Add(err.Exception);
-                    }
+                    m_listExceptions.Add(err.Exception);
                 }
             }
 
@@ -179,7 +176,15 @@ namespace PRINELOR.PowerShell
 
 
             var runspace = RunspaceFactory.CreateRunspace(connectionInfo);
-            runspace.Open();
+            try
+            {
+                runspace.Open();
+            }
+            catch
+            {
+                runspace.Dispose();
+                throw;
+            }
            return runspace;
         }
 
@@ -194,6 +199,7 @@ namespace PRINELOR.PowerShell
 
     }
 
+    [Serializable]
     public class CPowerShellExecutorResult : IEnumerable<KeyValuePair<string, CPowerShellExecutorResultValue>>
     {
         /// <summary>
@@ -284,13 +290,12 @@ namespace PRINELOR.PowerShell
             if (prop == null || prop.Value == null)
                 return;
 
-            // A wrapped PSObject is treated as a collection and read through its own
-            // GetEnumerator. If it has none, First throws and the catch keeps whatever was
-            // collected so far.
+            // A wrapped PSObject with a GetEnumerator is treated as a collection and read through
+            // it; one without is kept as a single value.
             try
             {
                 PSObject value = prop.Value  as PSObject;
-                if (value == null)
+                if (value == null || !value.Methods.Any(m => m.Name == "GetEnumerator"))
                 {
                     m_values.Add(prop.Value);
                 }

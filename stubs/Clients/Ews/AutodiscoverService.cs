@@ -1,6 +1,7 @@
 // Stand-in for the EWS Managed API's autodiscover client (Microsoft.Exchange.WebServices.Autodiscover):
 // only the members that this project calls. GetUserSettings asks the Exchange stand-in at Url, or, with
-// no Url, at the mailbox domain's autodiscover address (a hosted address, see StubTransport).
+// no Url, at the mailbox domain's autodiscover address (a hosted address, see StubTransport); a user the
+// service does not know comes back as the response's ErrorCode, not as an exception.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +24,13 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
         InternalRpcHttpConnectivityRequiresSsl
     }
 
+    public enum AutodiscoverErrorCode
+    {
+        NoError,
+        InvalidUser,
+        InternalServerError
+    }
+
     public class AutodiscoverRemoteException : Exception
     {
         public AutodiscoverRemoteException(string strMessage) : base(strMessage)
@@ -38,6 +46,8 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
         }
 
         public IDictionary<UserSettingName, object> Settings { get; private set; }
+        public AutodiscoverErrorCode ErrorCode { get; internal set; }
+        public string ErrorMessage { get; internal set; }
 
         public bool TryGetSettingValue<T>(UserSettingName setting, out T value)
         {
@@ -78,6 +88,8 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
             XElement answer = XElement.Parse(StubTransport.Post(url, request.ToString(), m => new AutodiscoverRemoteException(m)));
 
             GetUserSettingsResponse response = new GetUserSettingsResponse();
+            response.ErrorCode = (AutodiscoverErrorCode)Enum.Parse(typeof(AutodiscoverErrorCode), (string)answer.Attribute("ErrorCode") ?? "NoError");
+            response.ErrorMessage = (string)answer.Attribute("ErrorMessage") ?? "";
             foreach (XElement setting in answer.Elements("Setting"))
             {
                 response.Settings[(UserSettingName)Enum.Parse(typeof(UserSettingName), (string)setting.Attribute("Name"))] = setting.Value;

@@ -1,5 +1,6 @@
 // Stand-in for System.Management.Automation (Windows only, not on Mono): the objects of a shell's
-// answer, as this project reads them. A multi-valued property is a PSObject with a GetEnumerator method.
+// answer, as this project reads them. A multi-valued property is a PSObject with a GetEnumerator method;
+// a nested object is a PSObject without one that shows its text, as deserialized remote objects do.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,6 +18,7 @@ namespace System.Management.Automation
         public string UserName { get; private set; }
     }
 
+    [Serializable]
     public class PSMemberInfoCollection<T> : IEnumerable<T>
     {
         private readonly List<T> m_members = new List<T>();
@@ -27,6 +29,7 @@ namespace System.Management.Automation
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
+    [Serializable]
     public class PSPropertyInfo
     {
         internal PSPropertyInfo(string strName, object value)
@@ -39,6 +42,7 @@ namespace System.Management.Automation
         public object Value { get; private set; }
     }
 
+    [Serializable]
     public class PSMethodInfo
     {
         private readonly Func<object[], object> m_method;
@@ -54,8 +58,11 @@ namespace System.Management.Automation
         public object Invoke(params object[] arguments) { return m_method(arguments); }
     }
 
+    [Serializable]
     public class PSObject
     {
+        private readonly string m_strText;
+
         public PSObject()
         {
             Properties = new PSMemberInfoCollection<PSPropertyInfo>();
@@ -68,8 +75,16 @@ namespace System.Management.Automation
             Methods.Add(new PSMethodInfo("GetEnumerator", a => collection.GetEnumerator()));
         }
 
+        /// <summary>A nested object of the answer, shown by its text.</summary>
+        internal PSObject(string strText) : this()
+        {
+            m_strText = strText;
+        }
+
         public PSMemberInfoCollection<PSPropertyInfo> Properties { get; private set; }
         public PSMemberInfoCollection<PSMethodInfo> Methods { get; private set; }
+
+        public override string ToString() { return m_strText ?? base.ToString(); }
     }
 
     public class ErrorRecord

@@ -92,8 +92,13 @@ namespace System.Management.Automation.Runspaces
 
         public int Count { get { return m_items.Count; } }
 
-        /// <summary>The next object, or the default value once the reader is empty.</summary>
-        public T Read() { return m_items.Count > 0 ? m_items.Dequeue() : default(T); }
+        /// <summary>Every object not read yet.</summary>
+        public Collection<T> ReadToEnd()
+        {
+            Collection<T> items = new Collection<T>(m_items.ToList());
+            m_items.Clear();
+            return items;
+        }
     }
 
     public class Pipeline : IDisposable
@@ -127,14 +132,14 @@ namespace System.Management.Automation.Runspaces
                 {
                     object value = property.Elements("Value").Any()
                         ? new PSObject(property.Elements("Value").Select(v => v.Value).ToList())
-                        : (object)property.Value;
+                        : property.Element("Object") != null ? new PSObject(property.Element("Object").Value) : (object)property.Value;
                     psObject.Properties.Add(new PSPropertyInfo((string)property.Attribute("Name"), value));
                 }
                 results.Add(psObject);
             }
             foreach (XElement error in answer.Elements("Error"))
             {
-                Error.Write(new Collection<ErrorRecord> { new ErrorRecord(new RemoteException(error.Value)) });
+                Error.Write(new ErrorRecord(new RemoteException(error.Value)));
             }
             return results;
         }

@@ -22,7 +22,8 @@ namespace C2Common.AD
             {
                 strContext = rootDSE.Properties["defaultNamingContext"].Value as string;
             }
-            using (DirectorySearcher searcher = new DirectorySearcher(new DirectoryEntry("LDAP://" + strContext)))
+            using (DirectoryEntry root = new DirectoryEntry("LDAP://" + strContext))
+            using (DirectorySearcher searcher = new DirectorySearcher(root))
             {
                 searcher.PropertiesToLoad.Add("userPrincipalName");
                 searcher.Filter = string.Format("(&(objectClass=user)(mail={0}))", EscapeFilterValue(strEmailAddress));

@@ -65,7 +65,7 @@ namespace PRINELOR.Exchange.Autodiscover
             return ExchangeVersion.Exchange2007_SP1;
         }
 
-        /// <summary>Asks the autodiscover service for the settings that the callers read; null when no answer comes.</summary>
+        /// <summary>Asks the autodiscover service for the settings that the callers read; null when no answer or an error comes.</summary>
         public GetUserSettingsResponse GetUserSettings(string strEmailAddress)
         {
             try
@@ -78,6 +78,10 @@ namespace PRINELOR.Exchange.Autodiscover
                     UserSettingName.InternalMailboxServerDN, UserSettingName.CasVersion,
                     UserSettingName.PublicFolderInformation, UserSettingName.UserDN,
                     UserSettingName.InternalRpcHttpServer, UserSettingName.InternalRpcHttpConnectivityRequiresSsl);
+                if (response.ErrorCode != AutodiscoverErrorCode.NoError)
+                {
+                    return null;
+                }
                 AutodiscoverUrl = strUrl;
                 return response;
             }
@@ -95,7 +99,8 @@ namespace PRINELOR.Exchange.Autodiscover
             {
                 strContext = rootDSE.Properties["configurationNamingContext"].Value as string;
             }
-            using (DirectorySearcher searcher = new DirectorySearcher(new DirectoryEntry("LDAP://" + strContext)))
+            using (DirectoryEntry root = new DirectoryEntry("LDAP://" + strContext))
+            using (DirectorySearcher searcher = new DirectorySearcher(root))
             {
                 searcher.PropertiesToLoad.Add("serviceBindingInformation");
                 searcher.Filter = string.Format("(&(objectClass=serviceConnectionPoint)(keywords={0}))", AutodiscoverKeyword);

@@ -23,6 +23,10 @@ namespace PRINELOR.Exchange.Autodiscover
             GetUserSettingsResponse response = autodiscoverService.GetUserSettings(
                 strAddress,
                 UserSettingName.ExternalEwsUrl);
+            if (response.ErrorCode != AutodiscoverErrorCode.NoError)
+            {
+                throw new Exception(response.ErrorMessage);
+            }
 
             string strAutodiscoverUrl = response.Settings[UserSettingName.ExternalEwsUrl].ToString();
             System.Uri ewsUrl = new Uri(strAutodiscoverUrl);
