@@ -59,6 +59,8 @@ namespace Backend.Tests
             Assert.Equal("carol@contoso.test", carol.PublicFolders.PFMailboxAddress);
             Assert.False(carol.PublicFolders.InternalRpcHttpConnectivityRequiresSsl);
             Assert.Contains(Tuple.Create("Failed to get InternalRpcHttpConnectivityRequiresSsl from autodiscover response for carol@contoso.test", true), carol.Messages);
+
+            Assert.Equal(2019, Get("CN=Public Folder Mailbox,CN=Users,DC=contoso,DC=test").Access.Single().Version);
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace MAPIConfigurationSupport
         public static List<CExchServerBase> EnumExchangeServers()
         {
             string strConfigurationContext = GetConfigurationPath("configurationNamingContext");
-            DirectoryEntry domain = new DirectoryEntry("LDAP://" + strConfigurationContext);
+            using DirectoryEntry domain = new DirectoryEntry("LDAP://" + strConfigurationContext);
             List<CExchServerBase> result = new List<CExchServerBase>();
             result.AddRange(LocalizeServers(domain));
             return result;
@@ -44,7 +44,7 @@ namespace MAPIConfigurationSupport
 
 
             string strContext = GetConfigurationPath("defaultNamingContext");
-            DirectoryEntry domain = new DirectoryEntry("LDAP://" + strContext);
+            using (DirectoryEntry domain = new DirectoryEntry("LDAP://" + strContext))
             using (DirectorySearcher searcher = new DirectorySearcher(domain))
             {
                 searcher.SearchScope = SearchScope.Subtree;
@@ -157,7 +157,7 @@ namespace MAPIConfigurationSupport
             CLogFile.Instance.LogInfo(string.Format("Trying to open Home Server from AD based on legacyExchangeDn: {0}", strLegacyExchangeDn));
             string strHomeServer = "";
             string strContext = GetConfigurationPath("configurationNamingContext");
-            DirectoryEntry domain = new DirectoryEntry("LDAP://" + strContext);
+            using (DirectoryEntry domain = new DirectoryEntry("LDAP://" + strContext))
             using (DirectorySearcher searcher = new DirectorySearcher(domain))
             {
                 searcher.SearchScope = SearchScope.Subtree;
@@ -277,7 +277,7 @@ namespace MAPIConfigurationSupport
             CLogFile.Instance.LogInfo("Trying to get public folders mailbox data");
             //User DN
             string strContext = GetConfigurationPath("defaultNamingContext");
-            DirectoryEntry domain = new DirectoryEntry("LDAP://" + strContext);
+            using (DirectoryEntry domain = new DirectoryEntry("LDAP://" + strContext))
             using (DirectorySearcher searcher = new DirectorySearcher(domain))
             {
                 searcher.SearchScope = SearchScope.Subtree;
@@ -403,7 +403,7 @@ namespace MAPIConfigurationSupport
         private static Uri GetRpcHttpInternalHostName()
         {
             string strConfigurationContext = GetConfigurationPath("configurationNamingContext");
-            DirectoryEntry domain = new DirectoryEntry("LDAP://" + strConfigurationContext);
+            using (DirectoryEntry domain = new DirectoryEntry("LDAP://" + strConfigurationContext))
             using (DirectorySearcher searcher = new DirectorySearcher(domain))
             {
                 searcher.SearchScope = SearchScope.Subtree;

@@ -128,8 +128,8 @@ namespace MAPIConfigurationSupport
         }
 
         /// <summary>
-        /// Maps a CAS version string to a product year, e.g. "15.1.225" gives 2016, "15.0.x" gives
-        /// 2013, "14.x" gives 2010. Unknown majors are returned as the raw major number, e.g.
+        /// Maps a CAS version string to a product year, e.g. "15.2.x" gives 2019, "15.1.225" gives
+        /// 2016, "15.0.x" gives 2013, "14.x" gives 2010. Unknown majors are returned as the raw major number, e.g.
         /// "16.0" gives 16.
         /// </summary>
         private int GetExchangeVersion(string strCasVersion)
@@ -142,9 +142,11 @@ namespace MAPIConfigurationSupport
             int nMajor = int.Parse(strCasVersion.Split('.')[0]);
             int nMinor = int.Parse(strCasVersion.Split('.')[1]);
 
-            // Checked before the switch because 2013 and 2016 share major 15.
+            // Checked before the switch because 2013, 2016 and 2019 share major 15.
             if (nMajor == 15 && nMinor == 1)
                 return 2016;
+            if (nMajor == 15 && nMinor == 2)
+                return 2019;
             switch (nMajor)
             {
                 case 14:
