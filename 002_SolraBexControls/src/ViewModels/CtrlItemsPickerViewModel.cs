@@ -364,6 +364,7 @@ namespace SolraBex.Controls.ViewModels
                 // Assigned only on success; on cancel or error Items keeps the empty list set in
                 // ForceGetItemsAsync.
                 Items = itemsListResult;
+                ItemsCount = itemsListResult.Count.ToString();
             }
             catch (OperationCanceledException)
             {
