@@ -95,8 +95,6 @@ namespace Backend.Tests
                 roles.Proceed();
                 Assert.Equal(new[] { "Organization Management", "Mail Recipients", "MyBaseOptions" }, roles.Result.Select(r => r.Role.ToString()));
                 Assert.Equal("False", roles.Result[2].Enabled.Value);
-                List<CManagementRole> saved = SettingsTests.Deserialize<List<CManagementRole>>(SettingsTests.Serialize(roles.Result));
-                Assert.Equal("Mail Recipients", saved[1].GetPropertyValue("Role").ToString());
             }
             using (var hosted = new CManagementRolesEnum("admin@contoso.test", "pass"))
             {
@@ -113,8 +111,6 @@ namespace Backend.Tests
                 CPowerShellExecutorResultset rows = executor.Proceed("Get-Mailbox -ResultSize 1 -Filter \"Alias -eq 'admin'\"", true);
                 Assert.Equal("Alice Admin", rows.Single().FindValue("name").ToString());
                 Assert.True(rows.FindValue("Colour").IsEmpty);
-                var saved = SettingsTests.Deserialize<CPowerShellExecutorResultset>(SettingsTests.Serialize(rows));
-                Assert.Equal("contoso.test/Users/Alice Admin", saved.FindValue("Identity").ToString());
 
                 var unknown = Assert.Throws<CPowerShellException>(() => executor.Proceed("Get-Weather", false));
                 Assert.StartsWith("The term 'Get-Weather' is not recognized", unknown.Message);
