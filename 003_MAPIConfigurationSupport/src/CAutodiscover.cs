@@ -129,8 +129,8 @@ namespace MAPIConfigurationSupport
 
         /// <summary>
         /// Maps a CAS version string to a product year, e.g. "15.2.x" gives 2019, "15.1.225" gives
-        /// 2016, "15.0.x" gives 2013, "14.x" gives 2010. Unknown majors are returned as the raw major number, e.g.
-        /// "16.0" gives 16.
+        /// 2016, "15.0.x" gives 2013, "14.x" gives 2010. Unknown majors are returned as the raw
+        /// major number, e.g. "16.0" gives 16.
         /// </summary>
         private int GetExchangeVersion(string strCasVersion)
         {

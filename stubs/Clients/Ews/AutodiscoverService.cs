@@ -27,8 +27,7 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
     public enum AutodiscoverErrorCode
     {
         NoError,
-        InvalidUser,
-        InternalServerError
+        InvalidUser
     }
 
     public class AutodiscoverRemoteException : Exception
