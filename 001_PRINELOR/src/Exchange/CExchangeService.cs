@@ -123,28 +123,28 @@ namespace PRINELOR.Exchange
                 ConnectingIdType.SmtpAddress, strEmailAddress);
         }
 
-        public void Connect(Uri strEwsUrl)
+        public void Connect(Uri ewsUrl)
         {
             EnsureExchangeServiceExists();
-            m_service.Url = strEwsUrl;
+            m_service.Url = ewsUrl;
             m_service.UseDefaultCredentials = true;
         }
 
-        public void Connect(Uri strEwsUrl, ExchangeCredentials credentials)
+        public void Connect(Uri ewsUrl, ExchangeCredentials credentials)
         {
             EnsureExchangeServiceExists();
             m_service.Credentials = credentials;
-            m_service.Url = strEwsUrl;
+            m_service.Url = ewsUrl;
         }
 
         public void Connect(
-            Uri strEwsUrl,
+            Uri ewsUrl,
             string strEmailAddress,
             ExchangeCredentials credentials)
         {
             EnsureExchangeServiceExists();
             m_service.Credentials = credentials;
-            m_service.Url = strEwsUrl;
+            m_service.Url = ewsUrl;
             m_service.ImpersonatedUserId = new ImpersonatedUserId(
                 ConnectingIdType.SmtpAddress, strEmailAddress);
         }

@@ -28,8 +28,8 @@ namespace PRINELOR.Exchange.Autodiscover
                 throw new Exception(response.ErrorMessage);
             }
 
-            string strAutodiscoverUrl = response.Settings[UserSettingName.ExternalEwsUrl].ToString();
-            System.Uri ewsUrl = new Uri(strAutodiscoverUrl);
+            string strEwsUrl = response.Settings[UserSettingName.ExternalEwsUrl].ToString();
+            System.Uri ewsUrl = new Uri(strEwsUrl);
             return new CAutodiscoverRemoteResponse(ewsUrl, autodiscoverService.Credentials);
         }
 
@@ -52,12 +52,12 @@ namespace PRINELOR.Exchange.Autodiscover
 
     public class CAutodiscoverRemoteResponse
     {
-        private Uri m_strServerUrl;
+        private Uri m_serverUrl;
         private ExchangeCredentials m_credentials;
 
-        public CAutodiscoverRemoteResponse(Uri strServerUrl, ExchangeCredentials credentials)
+        public CAutodiscoverRemoteResponse(Uri serverUrl, ExchangeCredentials credentials)
         {
-            m_strServerUrl = strServerUrl;
+            m_serverUrl = serverUrl;
             m_credentials = credentials;
         }
 
@@ -65,7 +65,7 @@ namespace PRINELOR.Exchange.Autodiscover
         {
             get
             {
-                return m_strServerUrl;
+                return m_serverUrl;
             }
         }
 
