@@ -75,7 +75,7 @@ namespace PRINELOR.Exchange
 
                 if (m_bTraceEnabled && m_logFile != null)
                 {
-                    CExchangeTraceListener listener = new Exchange.CExchangeTraceListener(m_logFile);
+                    CExchangeTraceListener listener = new CExchangeTraceListener(m_logFile);
                     m_service.TraceListener = listener;
                 }
 
@@ -152,14 +152,12 @@ namespace PRINELOR.Exchange
         public COwaUserConfiguration2010 GetOwaConfiguration()
         {
             Folder folder = Folder.Bind(m_service, WellKnownFolderName.Root);
-            string strFolderName = folder.DisplayName;
             FolderId parentId = folder.ParentFolderId;
             Folder parentFolder = Folder.Bind(m_service, parentId);
-            string strParentFolderName = parentFolder.DisplayName;
 
             ItemView view = new ItemView(10);
             PropertySet propSet = new PropertySet(BasePropertySet.IdOnly);
-            propSet.Add(CPropDefs.HtmlBodyProperty);
+            propSet.Add(CPropDefs.SubjectProperty);
             propSet.Add(CPropDefs.ItemClassProperty);
             propSet.Add(CPropDefs.OwaSettingsProperty);
             view.PropertySet = propSet;
@@ -182,8 +180,7 @@ namespace PRINELOR.Exchange
                         {
                             if (extendedProperty2.PropertyDefinition.Tag == CPropDefs.OwaSettingsProperty.Tag)
                             {
-                                COwaUserConfiguration2010 config = new COwaUserConfiguration2010(item2, extendedProperty2);
-                                return config;
+                                return new COwaUserConfiguration2010(item2, extendedProperty2);
                             }
                         }
                     }

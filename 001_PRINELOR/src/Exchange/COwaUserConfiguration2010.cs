@@ -20,9 +20,9 @@ namespace PRINELOR.Exchange
         public string GetConfigXml()
         {
             byte[] valData = m_propXml.Value as byte[];
-            string name = System.Text.Encoding.ASCII.GetString(valData);
+            string strXml = System.Text.Encoding.ASCII.GetString(valData);
 
-            return name;
+            return strXml;
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace PRINELOR.Exchange
             System.Text.ASCIIEncoding  encoding = new System.Text.ASCIIEncoding();
             byte[] bytes = encoding.GetBytes(strXml);
             m_item.SetExtendedProperty(CPropDefs.OwaSettingsProperty, bytes);
-            m_item.Update(Microsoft.Exchange.WebServices.Data.ConflictResolutionMode.AutoResolve);
+            m_item.Update(ConflictResolutionMode.AutoResolve);
         }
 
         private Item m_item;

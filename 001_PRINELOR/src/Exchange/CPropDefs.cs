@@ -10,7 +10,7 @@ namespace PRINELOR.Exchange
     /// </summary>
     class CPropDefs
     {
-        public static ExtendedPropertyDefinition HtmlBodyProperty = new ExtendedPropertyDefinition(55, MapiPropertyType.String);
+        public static ExtendedPropertyDefinition SubjectProperty = new ExtendedPropertyDefinition(55, MapiPropertyType.String);
         public static ExtendedPropertyDefinition ItemClassProperty = new ExtendedPropertyDefinition(26, MapiPropertyType.String);
         public static ExtendedPropertyDefinition OwaSettingsProperty = new ExtendedPropertyDefinition(31751, MapiPropertyType.Binary);
 
