@@ -267,7 +267,7 @@ namespace PRINELOR.PowerShell
                 }
             }
 
-            return new CPowerShellExecutorResultValue(); ;
+            return new CPowerShellExecutorResultValue();
         }
     }
 
