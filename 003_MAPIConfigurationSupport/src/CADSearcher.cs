@@ -295,8 +295,8 @@ namespace MAPIConfigurationSupport
                     return data;
                 }
 
-                string strPFMailboxAddress = GetStringValueFromSearchResult(result, "mail");
-                if (string.IsNullOrEmpty(strPFMailboxAddress))
+                string strUserMailboxAddress = GetStringValueFromSearchResult(result, "mail");
+                if (string.IsNullOrEmpty(strUserMailboxAddress))
                 {
                     CLogFile.Instance.LogError(string.Format("Failed to collect Public Folders mailbox data. User mailbox address is an empty.", strUserDn));
                     return data;
@@ -343,8 +343,8 @@ namespace MAPIConfigurationSupport
                 string strMailboxServer = GetStringValueFromSearchResult(result, "msExchHomeServerName");
 
 
-                string strHomeServer = GetStringValueFromSearchResult(result, "mail");
-                if (string.IsNullOrEmpty(strHomeServer))
+                string strPFMailboxAddress = GetStringValueFromSearchResult(result, "mail");
+                if (string.IsNullOrEmpty(strPFMailboxAddress))
                 {
                     CLogFile.Instance.LogError("'mail' attribute not found in Public Folders mailbox object");
                     return data;
@@ -358,17 +358,17 @@ namespace MAPIConfigurationSupport
 
                 // With no "@" in the address, IndexOf gives -1 and the whole address becomes the
                 // domain.
-                var lastSeperator = strHomeServer.IndexOf('@');
-                string strDomain = strHomeServer.Substring(lastSeperator + 1);
+                var iSeparator = strPFMailboxAddress.IndexOf('@');
+                string strDomain = strPFMailboxAddress.Substring(iSeparator + 1);
 
-                data.PFMailboxAddress = strHomeServer;
-                data.UserMailboxAddress = strPFMailboxAddress;
+                data.PFMailboxAddress = strPFMailboxAddress;
+                data.UserMailboxAddress = strUserMailboxAddress;
                 data.UserDn = strLegacyExchangeDn;
 
                 // Drops everything after the last "=", e.g. ".../cn=EX01" becomes ".../cn", so the
                 // GUID takes the place of the server name below.
-                string strServerName = strMailboxServer.Substring(0, strMailboxServer.LastIndexOf('='));
-                data.InternalMailboxServerDn = string.Format("{0}={1}@{2}", strServerName, strMailboxGuid, strDomain);
+                string strServerDnPrefix = strMailboxServer.Substring(0, strMailboxServer.LastIndexOf('='));
+                data.InternalMailboxServerDn = string.Format("{0}={1}@{2}", strServerDnPrefix, strMailboxGuid, strDomain);
                 data.InternalRpcClientServer = string.Format("{0}@{1}", strMailboxGuid, strDomain);
             }
 
@@ -382,7 +382,7 @@ namespace MAPIConfigurationSupport
             }
             // SSL is inferred from the URL scheme: only an https host name counts as requiring
             // SSL.
-            data.InternalRpcHttpConnectivityRequiresSsl = (uriRpcHttpInternalHostName.Scheme.Equals("https", StringComparison.OrdinalIgnoreCase)) ? true : false;
+            data.InternalRpcHttpConnectivityRequiresSsl = uriRpcHttpInternalHostName.Scheme.Equals("https", StringComparison.OrdinalIgnoreCase);
             data.InternalRpcHttpServer = uriRpcHttpInternalHostName.Host;
             CLogFile.Instance.LogInfo("Public Folders mailbox data:");
             CLogFile.Instance.LogInfo(string.Format("\tPFMailboxAddress: {0}", data.PFMailboxAddress));

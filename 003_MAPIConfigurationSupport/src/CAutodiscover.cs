@@ -122,7 +122,7 @@ namespace MAPIConfigurationSupport
                 strInternalRpcHttpConnectivityRequiresSsl = "Off";
                 CLogFile.Instance.LogErrorMessage(string.Format("Failed to get InternalRpcHttpConnectivityRequiresSsl from autodiscover response for {0}", strPFMailboxAddress));
             }
-            data.InternalRpcHttpConnectivityRequiresSsl = (strInternalRpcHttpConnectivityRequiresSsl.Equals("On", System.StringComparison.OrdinalIgnoreCase)) ? true : false;
+            data.InternalRpcHttpConnectivityRequiresSsl = strInternalRpcHttpConnectivityRequiresSsl.Equals("On", System.StringComparison.OrdinalIgnoreCase);
             data.PFMailboxAddress = strPFMailboxAddress;
             return data;
         }
