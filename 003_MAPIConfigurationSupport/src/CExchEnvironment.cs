@@ -65,9 +65,9 @@ namespace MAPIConfigurationSupport
             List<CExchServerBase> lstAllServers = new List<CExchServerBase>();
             // Reads m_instance rather than this, which are the same object as long as the
             // singleton is the only instance.
-            foreach (CExchFamily server in m_instance.Values)
+            foreach (CExchFamily family in m_instance.Values)
             {
-                lstAllServers.AddRange(server);
+                lstAllServers.AddRange(family);
             }
             return lstAllServers;
         }

@@ -13,7 +13,7 @@ namespace MAPIConfigurationSupport
         {
             // Version is reduced to the mapper's enum value, for example 2010, not the raw version
             // string.
-            return new SExchServerData(this.FQDN, this.Dn, (int)ExchangeServerVersionMapper.GetExchangeVersion(((object)this.Version).ToString()));
+            return new SExchServerData(this.FQDN, this.Dn, (int)ExchangeServerVersionMapper.GetExchangeVersion(this.Version.ToString()));
         }
 
     }

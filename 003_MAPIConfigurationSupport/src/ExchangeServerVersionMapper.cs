@@ -30,7 +30,7 @@ namespace MAPIConfigurationSupport
             int nHi = int.Parse(strServerVersion.Split('.')[0]);
             int nLo = int.Parse(strServerVersion.Split('.')[1]);
 
-            // Must run before the switch, because 15.1 would otherwise match case 0xF and map to
+            // Must run before the switch, because 15.1 would otherwise match case 15 and map to
             // 2013.
             if (nHi == 15 && nLo == 1)
                 return ExchangeServerVersion.EX_VERSION_2016;
@@ -41,9 +41,9 @@ namespace MAPIConfigurationSupport
                     return ExchangeServerVersion.EX_VERSION_2003;
                 case 8:
                     return ExchangeServerVersion.EX_VERSION_2007;
-                case 0xE:
+                case 14:
                     return ExchangeServerVersion.EX_VERSION_2010;
-                case 0xF:
+                case 15:
                     return ExchangeServerVersion.EX_VERSION_2013;
             }
 
