@@ -162,10 +162,10 @@ namespace MAPIConfigurationSupport
             {
                 searcher.SearchScope = SearchScope.Subtree;
                 searcher.CacheResults = false; //Need to change that to false, otherwise the searchresult proerpties hold special value types and cause issues when
+                //they are used later (such as a mailbox guid byte[]). the searchresult collection seems to be cached and so there is no problem if it is false. Only a few thread and performance loss can be expected.
                 searcher.PropertiesToLoad.Clear();
                 searcher.PropertiesToLoad.Add("name");
 
-                //they are used later (such as a mailbox guid byte[]). the searchresult collection seems to be cached and so there is no problem if it is false. Only a few thread and performance loss can be expected.
                 string strFilter = string.Format("(&(objectClass=msExchExchangeServer)(legacyExchangeDN={0}))", EscapeLdapFilterValue(strLegacyExchangeDn));
                 searcher.Filter = strFilter;
 
@@ -200,6 +200,7 @@ namespace MAPIConfigurationSupport
             {
                 searcher.SearchScope = SearchScope.Subtree;
                 searcher.CacheResults = false; //Need to change that to false, otherwise the searchresult proerpties hold special value types and cause issues when
+                //they are used later (such as a mailbox guid byte[]). the searchresult collection seems to be cached and so there is no problem if it is false. Only a few thread and performance loss can be expected.
                 searcher.PropertiesToLoad.Add("name");
                 searcher.PropertiesToLoad.Add("distinguishedName");
                 searcher.PropertiesToLoad.Add("versionNumber");
@@ -208,7 +209,6 @@ namespace MAPIConfigurationSupport
                 searcher.PropertiesToLoad.Add("serialNumber");
                 searcher.PropertiesToLoad.Add("serverRole");
                 searcher.PageSize = m_iPageSize;
-                //they are used later (such as a mailbox guid byte[]). the searchresult collection seems to be cached and so there is no problem if it is false. Only a few thread and performance loss can be expected.
                 string strFilter = "(&(objectClass=msExchExchangeServer))";
                 searcher.Filter = strFilter;
                 using (SearchResultCollection results = searcher.FindAll())
@@ -282,7 +282,7 @@ namespace MAPIConfigurationSupport
             {
                 searcher.SearchScope = SearchScope.Subtree;
                 searcher.CacheResults = false;
-                //Need to change that to false, otherwise the searchresult proerpties hold special value types and cause issues when    //they are used later (such as a mailbox guid byte[]). the searchresult collection seems to be cached and so there is no problem if it is false. Only a few thread and performance loss can be expected.
+                //Need to change that to false, otherwise the searchresult proerpties hold special value types and cause issues when they are used later (such as a mailbox guid byte[]). the searchresult collection seems to be cached and so there is no problem if it is false. Only a few thread and performance loss can be expected.
                 searcher.PropertiesToLoad.Clear();
                 searcher.PropertiesToLoad.Add("mail");
                 searcher.PropertiesToLoad.Add("legacyExchangeDn");
