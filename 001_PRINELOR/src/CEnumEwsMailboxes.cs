@@ -118,7 +118,7 @@ namespace PRINELOR
             }
         }
 
-        #region IEnumerated
+        #region IEnumerable
         public IEnumerator<CEwsMailbox> GetEnumerator()
         {
             return m_mailboxes.GetEnumerator();

@@ -215,7 +215,6 @@ namespace SolraBex.Controls.ViewModels
         // ReSharper disable CanBeReplacedWithTryCast
         // ReSharper disable SpecifyACultureInStringConversionExplicitly
         // ReSharper disable SuggestVarOrType_SimpleTypes
-        // ReSharper disable CanBeReplacedWithTryCast
 
         #region Command binding
 
@@ -393,6 +392,5 @@ namespace SolraBex.Controls.ViewModels
     // ReSharper restore CanBeReplacedWithTryCast
     // ReSharper restore SpecifyACultureInStringConversionExplicitly
     // ReSharper restore SuggestVarOrType_SimpleTypes
-    // ReSharper restore CanBeReplacedWithTryCast
 
 }
