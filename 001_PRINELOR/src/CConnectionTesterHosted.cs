@@ -51,10 +51,9 @@ namespace PRINELOR
                 m_strMailboxOwnerAddress,
                 new WebCredentials(m_strAdminEmailAddress, m_strAdminPassword));
 
-            string strServerUrl = response.ServerUrl.ToString();
             CExchangeService service = new CExchangeService(ExchangeVersion.Exchange2010_SP1);
             service.Connect(
-                new Uri(strServerUrl),
+                response.ServerUrl,
                 m_strMailboxOwnerAddress,
                 new WebCredentials(m_strAdminEmailAddress, m_strAdminPassword));
             actionTester(new CConnectionTesterHostedParams(service, m_strMailboxOwnerAddress));
